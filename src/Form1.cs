@@ -6,11 +6,6 @@ using System.Threading;
 using System.Timers;
 using System.Security.Permissions;
 
-using _1258_Manager.USB;
-using _1258_Manager.USB.HID;
-using _1258_Manager.USB.Utils;
-using _1258_Manager.USB.Devices;
-
 namespace _1258_Manager
 {
     public partial class Form1 : Form
@@ -24,6 +19,11 @@ namespace _1258_Manager
         public Form1()
         {
             InitializeComponent();
+            // Mono gives a hidden control its handle on the thread that first shows it, and its
+            // InvokeRequired does not look at the parent. The bars are shown from worker threads,
+            // so their handles are made here, on the UI thread.
+            IntPtr barHandle = progressBarFirmware.Handle;
+            barHandle = progressBarSetup.Handle;
             SWUpdateBackgroundWorker.DoWork += new DoWorkEventHandler(SWUpdateBackgroundWorker_DoWork);
             SWUpdateBackgroundWorker.ProgressChanged += new ProgressChangedEventHandler(SWUpdateBackgroundWorker_ProgressChanged);
             // Progress must be enabled for the firmware worker, because programFirmware reports
