@@ -592,8 +592,7 @@ namespace _1258_Manager
                 Hid.InputReport myInputReport = new Hid.InputReport();
                 ReadInputReportDelegate myRead = new ReadInputReportDelegate(myInputReport.Read);
                 // The read runs on a delegate, and the wait is bounded at 15 s separately. The ref
-                // arguments are copied back only by EndInvoke, which is never called. So
-                // InputReADING and lSuccess checked below keep their values from before the read.
+                // arguments are copied back by EndInvoke once the read has finished.
                 IAsyncResult arReader = myRead.BeginInvoke(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 15000, null, null);
                 System.Threading.Thread.Sleep(0);
                 if (!arReader.AsyncWaitHandle.WaitOne(15000, false))
@@ -601,6 +600,7 @@ namespace _1258_Manager
                     msg = "Failed getting acknowledge from the device!";
                     return false;
                 }
+                myRead.EndInvoke(ref _MyDeviceDetected, ref InputReADING, ref lSuccess, arReader);
                 if (InputReADING[0] != 0x00)
                 {
                     msg = "Invalid Report ID: " + InputReADING[0];
