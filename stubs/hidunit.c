@@ -5,8 +5,8 @@
  * maps those DLLs to this library) and answers the unit's commands the way HIDfunctions.cs reads
  * the answers.
  *
- * The unit is chosen at start by the environment variable HIDUNIT, naming a unit file of
- * key=value lines:
+ * The unit is chosen by the environment variable HIDUNIT, naming a unit file of key=value
+ * lines; it is read at the first call and again whenever HIDUNIT names another file:
  *   product=1258            1258 or 1267; 0, no file or no HIDUNIT means no unit
  *   firmware=001.002.003.004  version text, bootloader BBB.bbb then firmware FFF.fff
  *   hardware=2              hardware version text
@@ -135,15 +135,22 @@ static void save_block(int n, const uint8_t *data, int len)
 /* Called with the lock held. */
 static void load_unit(void)
 {
-    if (loaded)
-        return;
-    loaded = 1;
     const char *name = getenv("HIDUNIT");
-    FILE *f = name != NULL ? fopen(name, "r") : NULL;
+    if (name == NULL)
+        name = "";
+    if (loaded && strcmp(name, unit_file) == 0)
+        return;
+    /* A new unit file (a test may name one per test) is a new unit, in factory state. */
+    loaded = 1;
+    snprintf(unit_file, sizeof unit_file, "%s", name);
+    product = terminal_mode = key_count = reply_count = pending.active = 0;
+    firmware[0] = hardware[0] = netinfo[0] = 0;
+    layout = 1;
+    free(frame);
+    frame = NULL;
+    FILE *f = fopen(name, "r");
     if (f == NULL)
         return;
-    snprintf(unit_file, sizeof unit_file, "%s", name);
-    layout = 1;
     char line[4200];
     while (fgets(line, sizeof line, f) != NULL) {
         line[strcspn(line, "\r\n")] = 0;
