@@ -19,11 +19,6 @@ namespace _1258_Manager
         public Form1()
         {
             InitializeComponent();
-            // Mono gives a hidden control its handle on the thread that first shows it, and its
-            // InvokeRequired does not look at the parent. The bars are shown from worker threads,
-            // so their handles are made here, on the UI thread.
-            IntPtr barHandle = progressBarFirmware.Handle;
-            barHandle = progressBarSetup.Handle;
             SWUpdateBackgroundWorker.DoWork += new DoWorkEventHandler(SWUpdateBackgroundWorker_DoWork);
             SWUpdateBackgroundWorker.ProgressChanged += new ProgressChangedEventHandler(SWUpdateBackgroundWorker_ProgressChanged);
             // Progress must be enabled for the firmware worker, because programFirmware reports
@@ -567,7 +562,9 @@ namespace _1258_Manager
         /// <param name="Step"></param>
         protected void initProgressBarFirmware(int Min, int Max, int Step)
         {
-            if (this.progressBarFirmware.InvokeRequired)
+            // The form is asked, not the hidden bar: a control with no handle yet answers false
+            // under Mono, which would then create the bar on the calling worker thread.
+            if (this.InvokeRequired)
             {
                 InitProgressBarCallBack d = new InitProgressBarCallBack(initProgressBarFirmware);
                 this.Invoke(d, new object[] { Min, Max, Step });
@@ -592,7 +589,9 @@ namespace _1258_Manager
         /// <param name="Step"></param>
         protected void initProgressBarSetup(int Min, int Max, int Step)
         {
-            if (this.progressBarSetup.InvokeRequired)
+            // The form is asked, not the hidden bar: a control with no handle yet answers false
+            // under Mono, which would then create the bar on the calling worker thread.
+            if (this.InvokeRequired)
             {
                 InitProgressBarCallBack d = new InitProgressBarCallBack(initProgressBarSetup);
                 this.Invoke(d, new object[] { Min, Max, Step });

@@ -101,6 +101,32 @@ public class JobTests
         Assert.Equal("Waiting for acknowledge...", status);
     }
 
+    static void OnWorkerThread(Action action)
+    {
+        System.Threading.Thread worker = new System.Threading.Thread(() => action());
+        worker.Start();
+        Ui.Pump(() => !worker.IsAlive);
+    }
+
+    [Fact]
+    public void J3_Reboot_bar_is_shown_and_stepped_from_worker_threads()
+    {
+        Unit.Use(1258);
+        using (Form1 form = new Form1())
+        {
+            form.Show();
+            Ui.Field<TabControl>(form, "tabControl1").SelectedIndex = 1;   // "FW update"
+            ProgressBar bar = Ui.Field<ProgressBar>(form, "progressBarFirmware");
+            OnWorkerThread(() => Ui.Call(form, "initProgressBarFirmware", 0, 30, 1));
+            for (int i = 0; i < 3; i++)
+            {
+                OnWorkerThread(() => Ui.Call(form, "stepProgressBarFirmware"));
+            }
+            Assert.True(bar.Visible);
+            Assert.Equal(3, bar.Value);
+        }
+    }
+
     [Fact]
     public void J4_Setup_layout_2_is_edited_saved_and_read_back()
     {
