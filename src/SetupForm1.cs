@@ -5,11 +5,11 @@ namespace _1258_Manager
 
     /// <summary>
     /// Setup dialog for layout 1 of the 1258: the fields at 4, 9, 10, 0x10, 0x12, 20 and 0x29,
-    /// with the CRC at 0xca.
+    /// with the CRC at 0xca. SetupForm1_1267 and SetupForm3 add to it.
     /// </summary>
     public class SetupForm1 : SetupForm
     {
-        private TextBox textBoxSerialNo;
+        protected TextBox textBoxSerialNo;
         private Label label1;
         private Label label2;
         private TextBox textBoxGSMS1;
@@ -23,7 +23,7 @@ namespace _1258_Manager
         private TextBox textBoxGSMBatteryAlarmNr;
         private Label label7;
         private TextBox textBoxGSMBatteryAlarmText;
-        private Button buttonSave;
+        protected Button buttonSave;
 
         public SetupForm1(ref SetupInfo setupInfo, Form1 mainForm)
         {
@@ -49,14 +49,14 @@ namespace _1258_Manager
         {
             try
             {
-                this.SetUInt32(4, this.textBoxSerialNo.Text);
+                this.saveSerialNo();
                 this.SetByte(9, this.textBoxGSMS1.Text);
                 this.SetByte(10, this.textBoxGSMS2.Text);
                 this.SetUInt16(0x10, this.textBoxBatteryFailLevel.Text);
                 this.SetUInt16(0x12, this.textBoxBatteryTestTime.Text);
                 this.SetZeroTermString(20, this.textBoxGSMBatteryAlarmNr.Text);
                 this.SetZeroTermString(0x29, this.textBoxGSMBatteryAlarmText.Text);
-                base.SetCrc(0xca);
+                this.saveLayoutEnd();
                 base.DialogResult = DialogResult.OK;
                 base.Close();
             }
@@ -64,6 +64,23 @@ namespace _1258_Manager
             {
                 MessageBox.Show("Save Exception: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
+        }
+
+        /// <summary>
+        /// The serial box is read-only, so the value shown is written back unchanged.
+        /// </summary>
+        protected virtual void saveSerialNo()
+        {
+            this.SetUInt32(4, this.textBoxSerialNo.Text);
+        }
+
+        /// <summary>
+        /// Writes the fields that the layout has after the alarm text, then the CRC, which must
+        /// come last.
+        /// </summary>
+        protected virtual void saveLayoutEnd()
+        {
+            base.SetCrc(0xca);
         }
 
         private void SetupForm1_FormClosing(object sender, FormClosingEventArgs e)
@@ -145,8 +162,9 @@ namespace _1258_Manager
             this.buttonSave.Text = "Save";
             this.buttonSave.UseVisualStyleBackColor = true;
             this.buttonSave.Click += new EventHandler(this.buttonSave_Click);
-            base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
-            base.AutoScaleMode = AutoScaleMode.Font;
+            // Not scaled to the font, so that the dialogs built on this one can add their controls
+            // in the same units.
+            base.AutoScaleMode = AutoScaleMode.None;
             base.ClientSize = new System.Drawing.Size(0xb7, 0x18c);
             base.Controls.AddRange(new Control[] {
                 this.label1, this.textBoxSerialNo, this.label2, this.textBoxGSMS1, this.label3, this.textBoxGSMS2,

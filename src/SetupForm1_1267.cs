@@ -1,177 +1,47 @@
 namespace _1258_Manager
 {
-    using System;
     using System.Windows.Forms;
 
     /// <summary>
-    /// Setup dialog for layout 1 of the 1267: the fields at 9, 10, 0x10, 0x12, 20 and 0x29 of
-    /// block 0, with the CRC at 0xca. The serial number (4) and MAC (8) come from block 1 and are
-    /// only shown; block 0 alone is written back.
+    /// Setup dialog for layout 1 of the 1267: the fields of SetupForm1 but the serial number,
+    /// which the 1267 keeps in block 1 (4) with its MAC (8). Both are only shown; block 0 alone
+    /// is written back.
     /// </summary>
-    public class SetupForm1_1267 : SetupForm
+    public class SetupForm1_1267 : SetupForm1
     {
-        private TextBox textBoxSerialNo;
-        private Label label1;
         private TextBox textBoxMAC;
         private Label labelMAC;
-        private Label label2;
-        private TextBox textBoxGSMS1;
-        private Label label3;
-        private TextBox textBoxGSMS2;
-        private Label label4;
-        private TextBox textBoxBatteryFailLevel;
-        private Label label5;
-        private TextBox textBoxBatteryTestTime;
-        private Label label6;
-        private TextBox textBoxGSMBatteryAlarmNr;
-        private Label label7;
-        private TextBox textBoxGSMBatteryAlarmText;
-        private Button buttonSave;
 
-        public SetupForm1_1267(ref SetupInfo setupInfo, ref SetupInfo snrMACInfo, Form1 mainForm)
+        public SetupForm1_1267(ref SetupInfo setupInfo, ref SetupInfo snrMACInfo, Form1 mainForm) : base(ref setupInfo, mainForm)
         {
-            this.connectedHandler(mainForm);
             this.InitializeComponent();
             // The helpers read this.setupInfo, so block 1 is put there while its fields are read.
             this.setupInfo = snrMACInfo;
             this.textBoxSerialNo.Text = this.GetUInt32(4);
             this.textBoxMAC.Text = this.GetMac(8);
             this.setupInfo = setupInfo;
-            this.showData();
         }
 
-        protected void showData()
+        protected override void saveSerialNo()
         {
-            this.textBoxGSMS1.Text = this.GetByte(9);
-            this.textBoxGSMS2.Text = this.GetByte(10);
-            this.textBoxBatteryFailLevel.Text = this.GetUInt16(0x10);
-            this.textBoxBatteryTestTime.Text = this.GetUInt16(0x12);
-            this.textBoxGSMBatteryAlarmNr.Text = this.GetZeroTermString(20);
-            this.textBoxGSMBatteryAlarmText.Text = this.GetZeroTermString(0x29);
-            this.crc = base.GetCrc(0xca);
-        }
-
-        private void buttonSave_Click(object sender, EventArgs e)
-        {
-            try
-            {
-                this.SetByte(9, this.textBoxGSMS1.Text);
-                this.SetByte(10, this.textBoxGSMS2.Text);
-                this.SetUInt16(0x10, this.textBoxBatteryFailLevel.Text);
-                this.SetUInt16(0x12, this.textBoxBatteryTestTime.Text);
-                this.SetZeroTermString(20, this.textBoxGSMBatteryAlarmNr.Text);
-                this.SetZeroTermString(0x29, this.textBoxGSMBatteryAlarmText.Text);
-                base.SetCrc(0xca);
-                base.DialogResult = DialogResult.OK;
-                base.Close();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show("Save Exception: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-            }
-        }
-
-        private void SetupForm1_1267_FormClosing(object sender, FormClosingEventArgs e)
-        {
-            base.connectedHandler(null);
+            // Block 0 of the 1267 holds no serial number.
         }
 
         private void InitializeComponent()
         {
-            this.textBoxSerialNo = new TextBox();
-            this.label1 = new Label();
             this.textBoxMAC = new TextBox();
             this.labelMAC = new Label();
-            this.label2 = new Label();
-            this.textBoxGSMS1 = new TextBox();
-            this.label3 = new Label();
-            this.textBoxGSMS2 = new TextBox();
-            this.label4 = new Label();
-            this.textBoxBatteryFailLevel = new TextBox();
-            this.label5 = new Label();
-            this.textBoxBatteryTestTime = new TextBox();
-            this.label6 = new Label();
-            this.textBoxGSMBatteryAlarmNr = new TextBox();
-            this.label7 = new Label();
-            this.textBoxGSMBatteryAlarmText = new TextBox();
-            this.buttonSave = new Button();
             base.SuspendLayout();
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(0x1f, 9);
-            this.label1.Text = "Serial number:";
-            this.textBoxSerialNo.Location = new System.Drawing.Point(0x1f, 0x19);
-            this.textBoxSerialNo.MaxLength = 10;
-            this.textBoxSerialNo.ReadOnly = true;
-            this.textBoxSerialNo.Size = new System.Drawing.Size(0x79, 20);
             this.labelMAC.AutoSize = true;
             this.labelMAC.Location = new System.Drawing.Point(0xa8, 9);
             this.labelMAC.Text = "MAC:";
             this.textBoxMAC.Location = new System.Drawing.Point(0xa8, 0x19);
             this.textBoxMAC.ReadOnly = true;
             this.textBoxMAC.Size = new System.Drawing.Size(0x79, 20);
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(0x1f, 0x33);
-            this.label2.Text = "GSM, Led S1 limit(0-31):";
-            this.textBoxGSMS1.Location = new System.Drawing.Point(0x1f, 0x43);
-            this.textBoxGSMS1.MaxLength = 2;
-            this.textBoxGSMS1.Size = new System.Drawing.Size(0x79, 20);
-            this.textBoxGSMS1.TabIndex = 0;
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(0x1f, 0x5d);
-            this.label3.Text = "GSM, Led S2 limit(0-31):";
-            this.textBoxGSMS2.Location = new System.Drawing.Point(0x1f, 0x6d);
-            this.textBoxGSMS2.MaxLength = 2;
-            this.textBoxGSMS2.Size = new System.Drawing.Size(0x79, 20);
-            this.textBoxGSMS2.TabIndex = 1;
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(0x1f, 0x86);
-            this.label4.Text = "Battery fail level, mV:";
-            this.textBoxBatteryFailLevel.Location = new System.Drawing.Point(0x1f, 150);
-            this.textBoxBatteryFailLevel.MaxLength = 5;
-            this.textBoxBatteryFailLevel.Size = new System.Drawing.Size(0x79, 20);
-            this.textBoxBatteryFailLevel.TabIndex = 2;
-            this.label5.AutoSize = true;
-            this.label5.Location = new System.Drawing.Point(0x1f, 0xb0);
-            this.label5.Text = "Battery test time, secs:";
-            this.textBoxBatteryTestTime.Location = new System.Drawing.Point(0x1f, 0xc0);
-            this.textBoxBatteryTestTime.MaxLength = 4;
-            this.textBoxBatteryTestTime.Size = new System.Drawing.Size(0x79, 20);
-            this.textBoxBatteryTestTime.TabIndex = 3;
-            this.label6.AutoSize = true;
-            this.label6.Location = new System.Drawing.Point(0x1f, 0xdb);
-            this.label6.Text = "GSM Battery alarm nr:";
-            this.textBoxGSMBatteryAlarmNr.Location = new System.Drawing.Point(0x1f, 0xeb);
-            this.textBoxGSMBatteryAlarmNr.MaxLength = 20;
-            this.textBoxGSMBatteryAlarmNr.Size = new System.Drawing.Size(0x79, 20);
-            this.textBoxGSMBatteryAlarmNr.TabIndex = 4;
-            this.label7.AutoSize = true;
-            this.label7.Location = new System.Drawing.Point(0x1f, 260);
-            this.label7.Text = "GSM Battery alarm text:";
-            this.textBoxGSMBatteryAlarmText.Location = new System.Drawing.Point(0x1f, 0x114);
-            this.textBoxGSMBatteryAlarmText.MaxLength = 160;
-            this.textBoxGSMBatteryAlarmText.Multiline = true;
-            this.textBoxGSMBatteryAlarmText.Size = new System.Drawing.Size(0x79, 0x47);
-            this.textBoxGSMBatteryAlarmText.TabIndex = 5;
-            this.buttonSave.Location = new System.Drawing.Point(0x36, 0x16a);
-            this.buttonSave.Size = new System.Drawing.Size(0x4b, 0x17);
-            this.buttonSave.TabIndex = 6;
-            this.buttonSave.Text = "Save";
-            this.buttonSave.UseVisualStyleBackColor = true;
-            this.buttonSave.Click += new EventHandler(this.buttonSave_Click);
-            base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
-            base.AutoScaleMode = AutoScaleMode.Font;
             base.ClientSize = new System.Drawing.Size(0x140, 0x18c);
-            base.Controls.AddRange(new Control[] {
-                this.label1, this.textBoxSerialNo, this.labelMAC, this.textBoxMAC, this.label2, this.textBoxGSMS1, this.label3, this.textBoxGSMS2,
-                this.label4, this.textBoxBatteryFailLevel, this.label5, this.textBoxBatteryTestTime,
-                this.label6, this.textBoxGSMBatteryAlarmNr, this.label7, this.textBoxGSMBatteryAlarmText, this.buttonSave });
-            base.Icon = Properties.Resources.AppIco;
-            base.MaximizeBox = false;
-            base.MinimizeBox = false;
+            base.Controls.Add(this.labelMAC);
+            base.Controls.Add(this.textBoxMAC);
             base.Name = "SetupForm1_1267";
-            base.StartPosition = FormStartPosition.CenterParent;
-            this.Text = "Setup Info v1";
-            base.FormClosing += new FormClosingEventHandler(this.SetupForm1_1267_FormClosing);
             base.ResumeLayout(false);
             base.PerformLayout();
         }

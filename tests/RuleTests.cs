@@ -97,6 +97,27 @@ public class RuleTests
         Assert.Equal("Setup save failed! (Invalid file content)", msg);
     }
 
+    [Fact]
+    public void Setup_of_the_1267_shows_block_1_and_writes_only_block_0()
+    {
+        SetupInfo block0 = Block(1, 0xcc, true);
+        block0.setupData[4] = 0x2A;
+        SetupInfo block1 = Block(1, 0x12, true);
+        block1.setupData[4] = 7;
+        block1.setupData[8] = 0xAB;
+        using (SetupForm1_1267 form = new SetupForm1_1267(ref block0, ref block1, null))
+        {
+            Assert.Equal("7", Ui.Text(form, "textBoxSerialNo"));
+            Assert.Equal("AB:00:00:00:00:00", Ui.Text(form, "textBoxMAC"));
+            Ui.Field<TextBox>(form, "textBoxGSMS2").Text = "9";
+            Ui.Call(form, "buttonSave_Click", form, EventArgs.Empty);
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+        }
+        Assert.Equal(0x2A, block0.setupData[4]);
+        Assert.Equal(9, block0.setupData[10]);
+        Assert.True(block0.isCrcValid());
+    }
+
     [Theory]
     [InlineData(1258, 0, 1, true, 1)]
     [InlineData(1258, 0, 9, true, 9)]
