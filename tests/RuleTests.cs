@@ -98,6 +98,29 @@ public class RuleTests
     }
 
     [Fact]
+    public void Save_with_a_field_that_does_not_parse_shows_the_error_and_stays_open()
+    {
+        SetupInfo block0 = Block(2, 0x16e, true);
+        SetupInfo block1 = Block(1, 0x12, true);
+        using (SetupForm2 setup = new SetupForm2(ref block0, null))
+        using (SnrMACPIDForm snrMAC = new SnrMACPIDForm(ref block1, null))
+        {
+            Ui.Field<TextBox>(setup, "textBoxBatteryTestTime").Text = "12a";
+            Ui.Field<TextBox>(snrMAC, "textBoxMAC").Text = "00:1E:3B:00:12";
+            var boxes = Ui.Closing("MessageBoxForm", () =>
+            {
+                Ui.Call(setup, "buttonSave_Click", setup, EventArgs.Empty);
+                Ui.Call(snrMAC, "buttonSave_Click", snrMAC, EventArgs.Empty);
+            });
+            Assert.Equal(2, boxes.Count);
+            Assert.All(boxes, box => Assert.StartsWith("Save Exception: ", Ui.BoxText(box)));
+            Assert.Equal(DialogResult.None, setup.DialogResult);
+            Assert.Equal(DialogResult.None, snrMAC.DialogResult);
+            Assert.True(block1.isCrcValid());
+        }
+    }
+
+    [Fact]
     public void Setup_of_the_1267_shows_block_1_and_writes_only_block_0()
     {
         SetupInfo block0 = Block(1, 0xcc, true);
