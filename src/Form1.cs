@@ -869,22 +869,28 @@ namespace _1258_Manager
         }
 
         /// <summary>
-        /// RunWorkerAsync throws if the worker is still busy. The button is disabled after a
+        /// A click while a transfer is still running is ignored. The button is disabled after a
         /// successful transfer until the unit re-attaches.
         /// </summary>
         private void buttonBurnSW_Click(object sender, EventArgs e)
         {
-            SWUpdateBackgroundWorker.RunWorkerAsync();
+            if (!SWUpdateBackgroundWorker.IsBusy)
+            {
+                SWUpdateBackgroundWorker.RunWorkerAsync();
+            }
         }
 
         /// <summary>
         /// Selects setup block 0 before starting the shared worker. The worker reads setupNumber
-        /// when it runs.
+        /// when it runs, so nothing changes while it is still busy.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
-            setupNumber = 0;
-            SetupGetterBackgroundWorker.RunWorkerAsync();
+            if (!SetupGetterBackgroundWorker.IsBusy)
+            {
+                setupNumber = 0;
+                SetupGetterBackgroundWorker.RunWorkerAsync();
+            }
         }
 
         private void OnFormClosed(object sender, FormClosedEventArgs e)
@@ -1038,12 +1044,16 @@ namespace _1258_Manager
         }
         
         /// <summary>
-        /// Selects setup block 1 (serial number/MAC) for the shared setup worker.
+        /// Selects setup block 1 (serial number/MAC) for the shared setup worker, unless it is
+        /// still busy.
         /// </summary>
         private void setSerialNumberMACToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            setupNumber = 1;
-            SetupGetterBackgroundWorker.RunWorkerAsync();
+            if (!SetupGetterBackgroundWorker.IsBusy)
+            {
+                setupNumber = 1;
+                SetupGetterBackgroundWorker.RunWorkerAsync();
+            }
         }
 
         /// <summary>

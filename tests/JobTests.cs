@@ -101,6 +101,28 @@ public class JobTests
         Assert.Equal("Waiting for acknowledge...", status);
     }
 
+    [Fact]
+    public void J3_Update_clicked_again_during_the_transfer_is_ignored()
+    {
+        Unit.Use(1258, hardware: "3");
+        string path = Path.GetTempFileName();
+        byte[] image = new byte[3000];
+        image[12] = 0x24;   // a bootloader image: no 9 s wait
+        File.WriteAllBytes(path, image);
+        using (Form1 form = new Form1())
+        {
+            form.Show();
+            Ui.Field<TabControl>(form, "tabControl1").SelectedIndex = 1;   // "FW update"
+            Ui.Field<TextBox>(form, "textBoxSWPath").Text = path;
+            Button update = Ui.Field<Button>(form, "buttonBurnSW");
+            update.PerformClick();
+            update.PerformClick();
+            BackgroundWorker worker = Ui.Field<BackgroundWorker>(form, "SWUpdateBackgroundWorker");
+            Ui.Pump(() => !worker.IsBusy);
+            Assert.StartsWith("New firmware successfully transferred!", Ui.Text(form, "textBoxStatus"));
+        }
+    }
+
     static void OnWorkerThread(Action action)
     {
         System.Threading.Thread worker = new System.Threading.Thread(() => action());
@@ -234,6 +256,22 @@ public class JobTests
             Assert.Equal("4711", Ui.Text(form, "textBoxSerialNo"));
             Assert.Equal("00:1E:3B:00:12:AB", Ui.Text(form, "textBoxMAC"));
             Assert.Equal("1267", Ui.Text(form, "textBoxProductID"));
+        }
+    }
+
+    [Fact]
+    public void J7_Serial_number_MAC_menu_is_ignored_while_the_setup_dialog_is_open()
+    {
+        Unit.Use(1267, layout: 1);
+        using (Form1 form = new Form1())
+        {
+            form.Show();
+            BackgroundWorker worker = Ui.Field<BackgroundWorker>(form, "SetupGetterBackgroundWorker");
+            Ui.Call(form, "button1_Click", form, EventArgs.Empty);
+            Ui.Pump(() => Ui.Text(form, "textBoxStatus").StartsWith("Setup fetched"));
+            Ui.Call(form, "setSerialNumberMACToolStripMenuItem_Click", form, EventArgs.Empty);
+            Assert.Equal(0, Ui.Field<int>(form, "setupNumber"));
+            Assert.Single(Ui.Closing("SetupForm1_1267", () => Ui.Pump(() => !worker.IsBusy)));
         }
     }
 
