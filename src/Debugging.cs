@@ -3,6 +3,7 @@ namespace _1258_Manager
     using System;
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
+    using System.Text;
 
     public class Debugging
     {
@@ -16,10 +17,11 @@ namespace _1258_Manager
             string cMessage = string.Empty;
             try
             {
-                cMessage = new string('\0', 0x81);
+                StringBuilder buffer = new StringBuilder(0x81);
                 LastError = Marshal.GetLastWin32Error();
                 long source = 0L;
-                int ReturnedValue = DebuggingDeclarations.FormatMessage(0x1000, ref source, LastError, 0, cMessage, 0x80, 0);
+                int ReturnedValue = DebuggingDeclarations.FormatMessage(DebuggingDeclarations.FORMAT_MESSAGE_FROM_SYSTEM | DebuggingDeclarations.FORMAT_MESSAGE_IGNORE_INSERTS, ref source, LastError, 0, buffer, 0x80, 0);
+                cMessage = buffer.ToString();
                 // The trailing two characters are cut off when the message is longer than two
                 // characters.
                 if (ReturnedValue > 2)

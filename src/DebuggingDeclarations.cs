@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace _1258_Manager
 {
@@ -11,6 +12,7 @@ namespace _1258_Manager
         // *** 
 
         public const short FORMAT_MESSAGE_FROM_SYSTEM = 0x1000;
+        public const short FORMAT_MESSAGE_IGNORE_INSERTS = 0x200;
 
         // ***
         // API declarations.
@@ -26,7 +28,7 @@ namespace _1258_Manager
             ref Int64 lpSource,
             int dwMessageId,
             int dwLanguageZId,
-            string lpBuffer,
+            StringBuilder lpBuffer,
             int nSize,
             int Arguments);
     }

@@ -50,9 +50,12 @@ namespace _1258_Manager
 
                 bool bootLoader = false;
                 // The file is framed with an 8-byte header and padded to whole reports. On a read
-                // error the result is empty, the loop below sends nothing, and the code goes
-                // straight on to wait for an acknowledge.
+                // error the result is empty and the update stops.
                 byte[] fd = GetFirmware(_MyHID.Capabilities.OutputReportByteLength, FilePath, ref bootLoader);
+                if (fd.Length == 0)
+                {
+                    return false;
+                }
 
                 Hid.OutputReport myOutputReport = new Hid.OutputReport();
 
@@ -795,9 +798,10 @@ namespace _1258_Manager
         protected byte[] GetFirmware(short outLen, string FilePath, ref bool bootLoader)
         {
             bootLoader = false;
+            System.IO.FileStream stream = null;
             try
             {
-                System.IO.FileStream stream = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                stream = new System.IO.FileStream(FilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 System.IO.BinaryReader file = new System.IO.BinaryReader(stream);
 
                 if (outLen % 8 != 0)
@@ -842,6 +846,10 @@ namespace _1258_Manager
             }
             catch (Exception e)
             {
+                if (stream != null)
+                {
+                    stream.Close();
+                }
                 Form1.HandleException("GetFirmware", e);
                 return new Byte[0];
             }

@@ -181,8 +181,7 @@ namespace _1258_Manager
             double dbMin = this.getInDb(min.ToString(), zero);
             double dbMax = this.getInDb(max.ToString(), zero);
             dbMin = -20.0;
-            // Rounds to one decimal place, while the output list rounds to whole dB.
-            dbMax = Math.Round(dbMax, 1, MidpointRounding.AwayFromZero);
+            dbMax = Math.Round(dbMax, 0, MidpointRounding.AwayFromZero);
             List<string> RetString = new List<string>();
             while (dbMax >= dbMin)
             {

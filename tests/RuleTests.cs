@@ -83,7 +83,7 @@ public class RuleTests
         bool done = true;
         var boxes = Ui.Closing("MessageBoxForm", () => done = new HIDfunctions().programFirmware(ref worker, path, ref msg, text => { }));
         Assert.False(done);
-        Assert.Equal("Failed getting acknowledge from the device!", msg);
+        Assert.Equal("Program update failed!", msg);
         Assert.Single(boxes);
     }
 
