@@ -37,7 +37,7 @@ namespace _1258_Manager
         public bool programFirmware(ref System.ComponentModel.BackgroundWorker backgroundWorker, string FilePath, ref string msg, Form1.SetTextCallback callBack)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 msg = "Program update failed!";
@@ -63,7 +63,6 @@ namespace _1258_Manager
                 int lTotBytes = fd.Length;
 
                 int source = 0;
-                int total = 0;
                 backgroundWorker.ReportProgress(0);
 
                 while (lTotBytes > 0 && lSuccess != false)
@@ -75,7 +74,6 @@ namespace _1258_Manager
                     source += (_MyHID.Capabilities.OutputReportByteLength - 1);
                     lSuccess = myOutputReport.Write(outBuffer, _WriteHandle);
                     lTotBytes -= (_MyHID.Capabilities.OutputReportByteLength - 1);
-                    total += (_MyHID.Capabilities.OutputReportByteLength - 1);
                     // Progress is worked out from source, so it reaches 100 exactly on the last
                     // report. For example, 130 bytes with 65-byte reports gives 2 reports, and
                     // progress goes 50 then 100.
@@ -102,37 +100,37 @@ namespace _1258_Manager
                 }
 
                 callBack("Waiting for acknowledge...");
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
                 // This waits up to 5 s for a single input report that holds the acknowledge.
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 5000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 5000);
 
                 if (lSuccess == false)
                 {
                     msg = "Failed getting acknowledge from the device!";
                     return false;
                 }
-                if (InputReADING[0] != 0x00)
+                if (inputBuffer[0] != 0x00)
                 {
-                    msg = "Invalid Report ID: " + InputReADING[0];
+                    msg = "Invalid Report ID: " + inputBuffer[0];
                     return false;
                 }
-                if (InputReADING[1] == USB_NACK)
+                if (inputBuffer[1] == USB_NACK)
                 {
                     msg = "Program update failed! (Invalid file content)";
                     return false;
                 }
-                else if (InputReADING[1] != USB_ACK)
+                else if (inputBuffer[1] != USB_ACK)
                 {
-                    msg = "Invalid ACK: " + InputReADING[1];
+                    msg = "Invalid ACK: " + inputBuffer[1];
                     return false;
                 }
                 // This drops the report ID and status byte. Any text that follows is taken as the
                 // unit's message, and a leading zero byte means no message.
-                Buffer.BlockCopy(InputReADING, 2, InputReADING, 0, InputReADING.Length - 2);
-                if (InputReADING[0] != 0x00)
+                Buffer.BlockCopy(inputBuffer, 2, inputBuffer, 0, inputBuffer.Length - 2);
+                if (inputBuffer[0] != 0x00)
                 {
-                    msg = System.Text.Encoding.ASCII.GetString(InputReADING);
+                    msg = System.Text.Encoding.ASCII.GetString(inputBuffer);
                 }
                 else
                 {
@@ -158,7 +156,7 @@ namespace _1258_Manager
         public bool getSWversion(ref string inData, ref byte[] version)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 inData = string.Empty;
@@ -184,27 +182,27 @@ namespace _1258_Manager
                     return false;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
 
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 // A failed read still gives true only if lSuccess is true. Otherwise it falls
                 // through and returns false with inData left empty.
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        inData = "Invalid Report ID: " + InputReADING[0];
+                        inData = "Invalid Report ID: " + inputBuffer[0];
                         return false;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        inData = "Invalid ACK: " + InputReADING[1];
+                        inData = "Invalid ACK: " + inputBuffer[1];
                         return false;
                     }
-                    Buffer.BlockCopy(InputReADING, 2, InputReADING, 0, InputReADING.Length - 2);
-                    inData = System.Text.Encoding.ASCII.GetString(InputReADING);
+                    Buffer.BlockCopy(inputBuffer, 2, inputBuffer, 0, inputBuffer.Length - 2);
+                    inData = System.Text.Encoding.ASCII.GetString(inputBuffer);
 
                     // The separator pattern is an unescaped '.', so any character between the
                     // digit groups matches, for example "001-002-003-004".
@@ -241,7 +239,7 @@ namespace _1258_Manager
         public bool handleTerminalMode(bool enable, ref string msg)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 if (!initHidStuff(ref msg))
@@ -275,20 +273,20 @@ namespace _1258_Manager
                 }
 
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        msg = "Invalid Report ID: " + InputReADING[0];
+                        msg = "Invalid Report ID: " + inputBuffer[0];
                         return false;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        msg = "Invalid ACK: " + InputReADING[1];
+                        msg = "Invalid ACK: " + inputBuffer[1];
                         return false;
                     }
                 }
@@ -308,7 +306,7 @@ namespace _1258_Manager
         public byte[] getTerminalKey(ref string msg)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 if (!initHidStuff(ref msg))
@@ -330,38 +328,38 @@ namespace _1258_Manager
                     return null;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
 
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 byte[] ret = null;
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        msg = "Invalid Report ID: " + InputReADING[0];
+                        msg = "Invalid Report ID: " + inputBuffer[0];
                         return null;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        msg = "Invalid ACK: " + InputReADING[1];
+                        msg = "Invalid ACK: " + inputBuffer[1];
                         return null;
                     }
 
-                    Buffer.BlockCopy(InputReADING, 2, InputReADING, 0, InputReADING.Length - 2);
+                    Buffer.BlockCopy(inputBuffer, 2, inputBuffer, 0, inputBuffer.Length - 2);
                     int len = 0;
                     // Keystroke data ends at a zero byte. When no zero is present, the whole
                     // shifted buffer is used, including the two stale bytes left at the end by the
                     // shift.
-                    while (len < InputReADING.Length && InputReADING[len] != 0)
+                    while (len < inputBuffer.Length && inputBuffer[len] != 0)
                     {
                         len++;
                     }
                     if (len > 0)
                     {
                         ret = new byte[len];
-                        Buffer.BlockCopy(InputReADING, 0, ret, 0, len);
+                        Buffer.BlockCopy(inputBuffer, 0, ret, 0, len);
                     }
                 }
                 return ret;
@@ -376,7 +374,7 @@ namespace _1258_Manager
         public bool sendTerminalKey(char key, ref string msg)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 if (!initHidStuff(ref msg))
@@ -401,21 +399,21 @@ namespace _1258_Manager
                     return false;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
 
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        msg = "Invalid Report ID: " + InputReADING[0];
+                        msg = "Invalid Report ID: " + inputBuffer[0];
                         return false;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        msg = "Invalid ACK: " + InputReADING[1];
+                        msg = "Invalid ACK: " + inputBuffer[1];
                         return false;
                     }
 
@@ -439,7 +437,7 @@ namespace _1258_Manager
         public bool getHWversionOrNetinfo(ref string inData, bool netInfo)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 inData = string.Empty;
@@ -472,32 +470,32 @@ namespace _1258_Manager
                     return false;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
 
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        inData = "Invalid Report ID: " + InputReADING[0];
+                        inData = "Invalid Report ID: " + inputBuffer[0];
                         return false;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        inData = "Invalid ACK: " + InputReADING[1];
+                        inData = "Invalid ACK: " + inputBuffer[1];
                         return false;
                     }
                     // This is a little-endian byte count taken from bytes 2–3 of the first reply,
                     // read before the shift below moves them.
-                    int reposterdataleft = InputReADING[2] + (InputReADING[3] << 8);
-                    Buffer.BlockCopy(InputReADING, 2, InputReADING, 0, InputReADING.Length - 2);
+                    int reportDataLeft = inputBuffer[2] + (inputBuffer[3] << 8);
+                    Buffer.BlockCopy(inputBuffer, 2, inputBuffer, 0, inputBuffer.Length - 2);
                     if (!netInfo)
                     {
                         // The last two bytes are left out because they are stale copies left by
                         // the shift.
-                        inData = System.Text.Encoding.ASCII.GetString(InputReADING, 0, InputReADING.Length - 2);
+                        inData = System.Text.Encoding.ASCII.GetString(inputBuffer, 0, inputBuffer.Length - 2);
                     }
                     else // netinfo data follows in further packages, its length is given in the first package
                     {
@@ -509,28 +507,28 @@ namespace _1258_Manager
                         {
                             --size;
                         }
-                        byte[] hideAndSeek = new byte[size];
+                        byte[] reportData = new byte[size];
 
-                        while (lSuccess && reposterdataleft > 0)
+                        while (lSuccess && reportDataLeft > 0)
                         {
                             // Follow-up reports wait only 500 ms each. A timeout sets lSuccess to
                             // false and ends the loop, and the call reports failure.
-                            myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 500);
+                            myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 500);
                             if (lSuccess == true)
                             {
                                 if (size != _MyHID.Capabilities.InputReportByteLength)
                                 {
-                                    Buffer.BlockCopy(InputReADING, 1, hideAndSeek, 0, size);
+                                    Buffer.BlockCopy(inputBuffer, 1, reportData, 0, size);
                                 }
                                 else
                                 {
-                                    Buffer.BlockCopy(InputReADING, 0, hideAndSeek, 0, size);
+                                    Buffer.BlockCopy(inputBuffer, 0, reportData, 0, size);
                                 }
                                 // Each full chunk is added, so the last one can bring padding past
                                 // the declared length. The count can then go below zero, which
                                 // ends the loop.
-                                inData += System.Text.Encoding.ASCII.GetString(hideAndSeek);
-                                reposterdataleft -= size;
+                                inData += System.Text.Encoding.ASCII.GetString(reportData);
+                                reportDataLeft -= size;
                             }
                         }
                     }
@@ -551,7 +549,7 @@ namespace _1258_Manager
         public bool setSetupInfo(SetupInfo setupInfo, ref System.ComponentModel.BackgroundWorker backgroundWorker, ref string msg, int setupNumber)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 msg = "Setup save failed!";
@@ -572,7 +570,6 @@ namespace _1258_Manager
                 int lTotBytes = fd.Length;
 
                 int source = 0;
-                int total = 0;
                 backgroundWorker.ReportProgress(0);
 
                 while (lTotBytes > 0 && lSuccess != false)
@@ -581,7 +578,6 @@ namespace _1258_Manager
                     source += (_MyHID.Capabilities.OutputReportByteLength - 1);
                     lSuccess = outputReport.Write(outBuffer, _WriteHandle);
                     lTotBytes -= (_MyHID.Capabilities.OutputReportByteLength - 1);
-                    total += (_MyHID.Capabilities.OutputReportByteLength - 1);
                     backgroundWorker.ReportProgress(source * 100 / fd.Length);
                     System.Threading.Thread.Sleep(0);
                 }
@@ -591,38 +587,38 @@ namespace _1258_Manager
                     return false;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
                 ReadInputReportDelegate myRead = new ReadInputReportDelegate(myInputReport.Read);
                 // The read runs on a delegate, and the wait is bounded at 15 s separately. The ref
                 // arguments are copied back by EndInvoke once the read has finished.
-                IAsyncResult arReader = myRead.BeginInvoke(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 15000, null, null);
+                IAsyncResult arReader = myRead.BeginInvoke(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 15000, null, null);
                 System.Threading.Thread.Sleep(0);
                 if (!arReader.AsyncWaitHandle.WaitOne(15000, false))
                 {
                     msg = "Failed getting acknowledge from the device!";
                     return false;
                 }
-                myRead.EndInvoke(ref _MyDeviceDetected, ref InputReADING, ref lSuccess, arReader);
-                if (InputReADING[0] != 0x00)
+                myRead.EndInvoke(ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, arReader);
+                if (inputBuffer[0] != 0x00)
                 {
-                    msg = "Invalid Report ID: " + InputReADING[0];
+                    msg = "Invalid Report ID: " + inputBuffer[0];
                     return false;
                 }
-                if (InputReADING[1] == USB_NACK)
+                if (inputBuffer[1] == USB_NACK)
                 {
                     msg = "Setup save failed! (Invalid file content)";
                     return false;
                 }
-                else if (InputReADING[1] != USB_ACK)
+                else if (inputBuffer[1] != USB_ACK)
                 {
-                    msg = "Invalid ACK: " + InputReADING[1];
+                    msg = "Invalid ACK: " + inputBuffer[1];
                     return false;
                 }
-                Buffer.BlockCopy(InputReADING, 2, InputReADING, 0, InputReADING.Length - 2);
-                if (InputReADING[0] != 0x00)
+                Buffer.BlockCopy(inputBuffer, 2, inputBuffer, 0, inputBuffer.Length - 2);
+                if (inputBuffer[0] != 0x00)
                 {
-                    msg = System.Text.Encoding.ASCII.GetString(InputReADING);
+                    msg = System.Text.Encoding.ASCII.GetString(inputBuffer);
                 }
                 else
                 {
@@ -645,7 +641,7 @@ namespace _1258_Manager
         public SetupInfo getSetupInfo(ref System.ComponentModel.BackgroundWorker worker, ref string msg, int setupNumber)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 msg = string.Empty;
@@ -679,53 +675,53 @@ namespace _1258_Manager
                     return null;
                 }
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
 
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
                 if (lSuccess == false)
                 {
                     msg = "Failed reading!";
                     return null;
                 }
 
-                if (InputReADING[0] != 0x00)
+                if (inputBuffer[0] != 0x00)
                 {
-                    msg = "Invalid Report ID: " + InputReADING[0];
+                    msg = "Invalid Report ID: " + inputBuffer[0];
                     return null;
                 }
-                if (InputReADING[1] != USB_ACK)
+                if (inputBuffer[1] != USB_ACK)
                 {
-                    msg = "Invalid ACK: " + InputReADING[1];
+                    msg = "Invalid ACK: " + inputBuffer[1];
                     return null;
                 }
 
-                int reposterdataleft = InputReADING[2] + (InputReADING[3] << 8);
+                int reportDataLeft = inputBuffer[2] + (inputBuffer[3] << 8);
 
                 retval = new SetupInfo();
-                // The same bytes 2–3 as reposterdataleft, read as a little-endian ushort. The 4
+                // The same bytes 2–3 as reportDataLeft, read as a little-endian ushort. The 4
                 // bytes after them hold the software version.
-                retval.setupDataLen = BitConverter.ToUInt16(InputReADING, 2);
-                Buffer.BlockCopy(InputReADING, 4, retval.SWversion, 0, retval.SWversion.Length);
+                retval.setupDataLen = BitConverter.ToUInt16(inputBuffer, 2);
+                Buffer.BlockCopy(inputBuffer, 4, retval.SWversion, 0, retval.SWversion.Length);
 
-                byte[] hideAndSeek = new byte[size];
-                while (lSuccess && reposterdataleft > 0)
+                byte[] reportData = new byte[size];
+                while (lSuccess && reportDataLeft > 0)
                 {
-                    myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 500);
+                    myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 500);
                     if (lSuccess)
                     {
                         if (size != _MyHID.Capabilities.InputReportByteLength)
                         {
-                            Buffer.BlockCopy(InputReADING, 1, hideAndSeek, 0, size);
+                            Buffer.BlockCopy(inputBuffer, 1, reportData, 0, size);
                         }
                         else
                         {
-                            Buffer.BlockCopy(InputReADING, 0, hideAndSeek, 0, size);
+                            Buffer.BlockCopy(inputBuffer, 0, reportData, 0, size);
                         }
                         // Whole chunks are appended, so setupData can be longer than setupDataLen.
                         // isCrcValid uses only the first setupDataLen bytes.
-                        retval.setupData.AddRange(hideAndSeek);
-                        reposterdataleft -= size;
+                        retval.setupData.AddRange(reportData);
+                        reportDataLeft -= size;
                     }
                 }
                 return lSuccess ? retval : null;
@@ -751,7 +747,7 @@ namespace _1258_Manager
             {
                 outLen--;
             }
-            long dataLen = (long)setupInfo.setupDataLen + 8;
+            long dataLen = setupInfo.setupDataLen + 8;
 
             long len;
             if (dataLen % outLen == 0)
@@ -934,7 +930,6 @@ namespace _1258_Manager
                 mySecurityAttributes.nLength = Marshal.SizeOf(mySecurityAttributes);
 
                 HidApiDeclarations.HidD_GetHidGuid(ref hidGuid);
-                string hidGuidString = hidGuid.ToString();
                 // Tries up to 128 device paths and stops at the first HID whose vendor ID matches
                 // and whose product ID is 1258 or 1267. Non-matching handles are closed. The
                 // matching one is kept in _HIDHandle.
@@ -977,7 +972,7 @@ namespace _1258_Manager
 
                             if ((result != 0))
                             {
-                                if (!((_MyHID.DeviceAttributes.VendorID != myVendorID)))
+                                if (_MyHID.DeviceAttributes.VendorID == myVendorID)
                                 {
                                     if (_MyHID.DeviceAttributes.ProductID == MyProductID_1258 || _MyHID.DeviceAttributes.ProductID == MyProductID_1267)
                                     {
@@ -1120,8 +1115,6 @@ namespace _1258_Manager
         {
             try
             {
-                int devType = m.WParam.ToInt32();
-
                 if (m.WParam.ToInt32() == DeviceManagement.DBT_DEVICEARRIVAL)
                 {
                     // *** 
@@ -1177,7 +1170,7 @@ namespace _1258_Manager
         public bool orderDefaultSettings(ref string msg)
         {
             bool lSuccess = false;
-            byte[] InputReADING;
+            byte[] inputBuffer;
             try
             {
                 if (!initHidStuff(ref msg))
@@ -1200,20 +1193,20 @@ namespace _1258_Manager
                 }
 
 
-                InputReADING = new byte[_MyHID.Capabilities.InputReportByteLength];
+                inputBuffer = new byte[_MyHID.Capabilities.InputReportByteLength];
                 Hid.InputReport myInputReport = new Hid.InputReport();
-                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref InputReADING, ref lSuccess, 2000);
+                myInputReport.Read(_ReadHandle, _HIDHandle, _WriteHandle, ref _MyDeviceDetected, ref inputBuffer, ref lSuccess, 2000);
 
                 if (lSuccess == true)
                 {
-                    if (InputReADING[0] != 0x00)
+                    if (inputBuffer[0] != 0x00)
                     {
-                        msg = "Invalid Report ID: " + InputReADING[0];
+                        msg = "Invalid Report ID: " + inputBuffer[0];
                         return false;
                     }
-                    if (InputReADING[1] != USB_ACK)
+                    if (inputBuffer[1] != USB_ACK)
                     {
-                        msg = "Invalid ACK: " + InputReADING[1];
+                        msg = "Invalid ACK: " + inputBuffer[1];
                         return false;
                     }
                 }
