@@ -28,8 +28,7 @@ namespace _1258_Manager
                 {
                     cMessage = cMessage.Remove(ReturnedValue - 2, 2);
                 }
-                string[] textArray1 = new string[] { "\n", FunctionName, "\n  Result = ", cMessage.TrimEnd(new char[1]), "\n" };
-                cMessage = string.Concat(textArray1);
+                cMessage = "\n" + FunctionName + "\n  Result = " + cMessage.TrimEnd('\0') + "\n";
             }
             catch (Exception)
             {

@@ -27,7 +27,7 @@ namespace _1258_Manager
         public static extern int FormatMessage(int dwFlags,
             ref Int64 lpSource,
             int dwMessageId,
-            int dwLanguageZId,
+            int dwLanguageId,
             StringBuilder lpBuffer,
             int nSize,
             int Arguments);
