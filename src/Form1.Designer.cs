@@ -52,7 +52,7 @@ namespace _1258_Manager
             this.progressBarSetup = new System.Windows.Forms.ProgressBar();
             this.menuStrip1 = new System.Windows.Forms.MenuStrip();
             this.menuStripMain = new System.Windows.Forms.MenuStrip();
-            this.aToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.advancedToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.setDefaultSettingsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.setSerialNumberMACToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.tabControl1.SuspendLayout();
@@ -165,7 +165,7 @@ namespace _1258_Manager
             this.buttonGetSetup.TabIndex = 9;
             this.buttonGetSetup.Text = "Get";
             this.buttonGetSetup.UseVisualStyleBackColor = true;
-            this.buttonGetSetup.Click += new System.EventHandler(this.button1_Click);
+            this.buttonGetSetup.Click += new System.EventHandler(this.buttonGetSetup_Click);
             // 
             // tabControl1
             // 
@@ -288,7 +288,7 @@ namespace _1258_Manager
             // menuStripMain
             // 
             this.menuStripMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.aToolStripMenuItem});
+            this.advancedToolStripMenuItem});
             this.menuStripMain.Location = new System.Drawing.Point(0, 0);
             this.menuStripMain.Name = "menuStripMain";
             this.menuStripMain.Padding = new System.Windows.Forms.Padding(8, 2, 0, 2);
@@ -296,14 +296,14 @@ namespace _1258_Manager
             this.menuStripMain.TabIndex = 12;
             this.menuStripMain.Text = "menuStrip2";
             // 
-            // aToolStripMenuItem
+            // advancedToolStripMenuItem
             // 
-            this.aToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.advancedToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.setDefaultSettingsToolStripMenuItem,
             this.setSerialNumberMACToolStripMenuItem});
-            this.aToolStripMenuItem.Name = "aToolStripMenuItem";
-            this.aToolStripMenuItem.Size = new System.Drawing.Size(84, 22);
-            this.aToolStripMenuItem.Text = "Advanced";
+            this.advancedToolStripMenuItem.Name = "advancedToolStripMenuItem";
+            this.advancedToolStripMenuItem.Size = new System.Drawing.Size(84, 22);
+            this.advancedToolStripMenuItem.Text = "Advanced";
             // 
             // setDefaultSettingsToolStripMenuItem
             // 
@@ -356,8 +356,8 @@ namespace _1258_Manager
         public delegate void SetTextCallback(string text);
         //Progressbar
         private delegate void InitProgressBarCallBack(int Min, int Max, int Step);
-        private delegate void InitProgressBarCallBack2();
-        private delegate void InitProgressBarCallBack3(Boolean Show);
+        private delegate void StepProgressBarCallBack();
+        private delegate void ShowProgressBarCallBack(Boolean Show);
         
         private System.Windows.Forms.TextBox textBoxSWVersion;
         private System.Windows.Forms.Label label1;
@@ -380,7 +380,7 @@ namespace _1258_Manager
         private System.Windows.Forms.Label label4;
         private System.Windows.Forms.MenuStrip menuStrip1;
         private System.Windows.Forms.MenuStrip menuStripMain;
-        private System.Windows.Forms.ToolStripMenuItem aToolStripMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem advancedToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem setDefaultSettingsToolStripMenuItem;
         private System.Windows.Forms.ToolStripMenuItem setSerialNumberMACToolStripMenuItem;
     }

@@ -134,7 +134,7 @@ namespace _1258_Manager
                     // Product 1267 also needs setup block 1 (serial number, MAC) when editing
                     // setup 0. If that read fails, the whole edit is abandoned, even though setup
                     // 0 was read successfully.
-                    if (setupNumber == 0 && productID == 1267)
+                    if (setupNumber == 0 && productID == HIDfunctions.MyProductID_1267)
                     {
                         manIdPidSnrMAC = HIDfunc.getSetupInfo(ref SetupGetterBackgroundWorker, ref rx_error, 1);
                         if (manIdPidSnrMAC == null)
@@ -162,7 +162,7 @@ namespace _1258_Manager
                             //0: Display and/or save setup
                             if (setupNumber == 0)
                             {
-                                if(productID == 1258)
+                                if(productID == HIDfunctions.MyProductID_1258)
                                 {
                                     switch (setupVersion)
                                     {
@@ -370,7 +370,7 @@ namespace _1258_Manager
                                             break;
                                     }
                                 }
-                                else if (productID == 1267)
+                                else if (productID == HIDfunctions.MyProductID_1267)
                                 {
                                     switch (setupVersion)
                                     {
@@ -471,7 +471,7 @@ namespace _1258_Manager
                     // Only product 1258 below hardware version 3 gets the 30-step wait. At one
                     // step per second that is about 30 seconds, the boot time the original comment
                     // refers to. This re-initialises the same bar from 0..100 to 0..30.
-                    if (productID == 1258 && unitHWversion < 3)
+                    if (productID == HIDfunctions.MyProductID_1258 && unitHWversion < 3)
                     {
                         //Approx time of booting for the unit
                         initProgressBarFirmware(0, 30, 1);
@@ -612,7 +612,7 @@ namespace _1258_Manager
         {
             if (this.progressBarFirmware.InvokeRequired)
             {
-                InitProgressBarCallBack2 d = new InitProgressBarCallBack2(stepProgressBarFirmware);
+                StepProgressBarCallBack d = new StepProgressBarCallBack(stepProgressBarFirmware);
                 this.Invoke(d);
             }
             else
@@ -629,7 +629,7 @@ namespace _1258_Manager
         {
             if (this.progressBarSetup.InvokeRequired)
             {
-                InitProgressBarCallBack2 d = new InitProgressBarCallBack2(stepProgressBarSetup);
+                StepProgressBarCallBack d = new StepProgressBarCallBack(stepProgressBarSetup);
                 this.Invoke(d);
             }
             else
@@ -645,7 +645,7 @@ namespace _1258_Manager
         {
             if (this.progressBarFirmware.InvokeRequired)
             {
-                InitProgressBarCallBack3 d = new InitProgressBarCallBack3(showStepbarFirmware);
+                ShowProgressBarCallBack d = new ShowProgressBarCallBack(showStepbarFirmware);
                 this.Invoke(d, new object[] { Show });
             }
             else
@@ -661,7 +661,7 @@ namespace _1258_Manager
         {
             if (this.progressBarSetup.InvokeRequired)
             {
-                InitProgressBarCallBack3 d = new InitProgressBarCallBack3(showStepbarSetup);
+                ShowProgressBarCallBack d = new ShowProgressBarCallBack(showStepbarSetup);
                 this.Invoke(d, new object[] { Show });
             }
             else
@@ -776,7 +776,7 @@ namespace _1258_Manager
                 {
                     // Hardware version is asked for only from 1258 firmware with major version 3
                     // or later, or from any 1267. Older 1258 firmware shows "n/a".
-                    if ((productID == 1258 && SWversion[2] >= 3) || productID == 1267)
+                    if ((productID == HIDfunctions.MyProductID_1258 && SWversion[2] >= 3) || productID == HIDfunctions.MyProductID_1267)
                     {
                         // The HW version text comes back in rx_error, which overwrites the
                         // firmware text that has already been displayed.
@@ -884,7 +884,7 @@ namespace _1258_Manager
         /// Selects setup block 0 before starting the shared worker. The worker reads setupNumber
         /// when it runs, so nothing changes while it is still busy.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonGetSetup_Click(object sender, EventArgs e)
         {
             if (!SetupGetterBackgroundWorker.IsBusy)
             {
@@ -975,8 +975,8 @@ namespace _1258_Manager
         {
             setButtonGetSWVersionEnabled(Enable);
             setButtonGetSetupEnabled(Enable);
-            set_setDefaultSettingsToolStripMenuItem(Enable && productID == 1267);
-            set_setSerialNumberToolStripMenuItem(Enable && productID == 1267);
+            set_setDefaultSettingsToolStripMenuItem(Enable && productID == HIDfunctions.MyProductID_1267);
+            set_setSerialNumberToolStripMenuItem(Enable && productID == HIDfunctions.MyProductID_1267);
             if (Enable)
             {
                 if (textBoxSWPath.Text.Length > 0)

@@ -267,7 +267,7 @@ public class JobTests
         {
             form.Show();
             BackgroundWorker worker = Ui.Field<BackgroundWorker>(form, "SetupGetterBackgroundWorker");
-            Ui.Call(form, "button1_Click", form, EventArgs.Empty);
+            Ui.Call(form, "buttonGetSetup_Click", form, EventArgs.Empty);
             Ui.Pump(() => Ui.Text(form, "textBoxStatus").StartsWith("Setup fetched"));
             Ui.Call(form, "setSerialNumberMACToolStripMenuItem_Click", form, EventArgs.Empty);
             Assert.Equal(0, Ui.Field<int>(form, "setupNumber"));
