@@ -49,21 +49,18 @@ namespace _1258_Manager
         }
 
         /// <summary>
-        /// Builds the list of dB choices from the rounded max dB down to -20 in 0.5 steps. The dB
-        /// value worked out from min is always replaced by -20.
+        /// Builds the list of dB choices from the rounded max dB down to -20 in 0.5 steps.
         /// </summary>
         public string[] getMinMaxGsmOutDb(int min, int max, int zero)
         {
-            double dbMin = this.getOutDb(min.ToString(), zero);
+            // The min argument never affects the result.
+            double dbMin = -20.0;
             double dbMax = this.getOutDb(max.ToString(), zero);
-            // Because of this line the min argument never affects the result.
-            dbMin = -20.0;
             dbMax = Math.Round(dbMax, 0, MidpointRounding.AwayFromZero);
             List<string> RetString = new List<string>();
             while (dbMax >= dbMin)
             {
-                string passVal = dbMax.ToString();
-                RetString.Add(passVal);
+                RetString.Add(dbMax.ToString());
                 dbMax -= 0.5;
             }
             return RetString.ToArray();
@@ -163,7 +160,6 @@ namespace _1258_Manager
                 double initialDb = 20.0 * res2;
                 double curDb = Convert.ToDouble(dbTxt);
                 curDb += initialDb;
-                zeroDbRaw = Convert.ToDouble(ZeroDbRaw);
                 // Scales by 32768, matching getInDb. getOutDbRaw scales by 16384 because of its
                 // factor of 2.
                 res1 = 32768.0 * Math.Pow(10.0, curDb / 20.0);
@@ -178,15 +174,13 @@ namespace _1258_Manager
 
         public string[] getMinMaxGsmInDb(int min, int max, int zero)
         {
-            double dbMin = this.getInDb(min.ToString(), zero);
+            double dbMin = -20.0;
             double dbMax = this.getInDb(max.ToString(), zero);
-            dbMin = -20.0;
             dbMax = Math.Round(dbMax, 0, MidpointRounding.AwayFromZero);
             List<string> RetString = new List<string>();
             while (dbMax >= dbMin)
             {
-                string passVal = dbMax.ToString();
-                RetString.Add(passVal);
+                RetString.Add(dbMax.ToString());
                 dbMax -= 0.5;
             }
             return RetString.ToArray();
