@@ -34,7 +34,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_Start_finds_the_unit_or_tells_it_is_missing()
+    public void Start_finds_the_unit_or_tells_it_is_missing()
     {
         Unit.Use(1258);
         using (Form1 form = new Form1())
@@ -53,7 +53,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J1_J3_Firmware_path_is_back_at_the_next_start()
+    public void Firmware_path_is_back_at_the_next_start()
     {
         Unit.Use(1258);
         string path = Path.Combine(Path.GetTempPath(), "firmware-" + Guid.NewGuid().ToString("N") + ".bin");
@@ -71,7 +71,7 @@ public class JobTests
     [InlineData(1258, "001.002.003.004", "3.4", "1.2", "2")]
     [InlineData(1258, "001.002.002.009", "2.9", "1.2", "n/a")]
     [InlineData(1267, "001.002.002.009", "2.9", "1.2", "2")]
-    public void J2_Get_shows_firmware_bootloader_and_hardware_versions(int product, string version, string firmware, string bootloader, string hardware)
+    public void Get_shows_firmware_bootloader_and_hardware_versions(int product, string version, string firmware, string bootloader, string hardware)
     {
         Unit.Use(product, version, "2");
         using (Form1 form = new Form1())
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_Firmware_update_sends_the_file_and_gets_the_acknowledge()
+    public void Firmware_update_sends_the_file_and_gets_the_acknowledge()
     {
         Unit.Use(1258);
         string path = Path.GetTempFileName();
@@ -102,7 +102,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_Update_clicked_again_during_the_transfer_is_ignored()
+    public void Update_clicked_again_during_the_transfer_is_ignored()
     {
         Unit.Use(1258, hardware: "3");
         string path = Path.GetTempFileName();
@@ -131,7 +131,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_Reboot_bar_is_shown_and_stepped_from_worker_threads()
+    public void Reboot_bar_is_shown_and_stepped_from_worker_threads()
     {
         Unit.Use(1258);
         using (Form1 form = new Form1())
@@ -150,7 +150,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_Setup_layout_2_is_edited_saved_and_read_back()
+    public void Setup_layout_2_is_edited_saved_and_read_back()
     {
         Unit.Use(1258, layout: 2);
         SetupInfo info = Read(new HIDfunctions(), 0);
@@ -174,7 +174,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_Setup_layout_3_keeps_the_GSM_levels_in_dB()
+    public void Setup_layout_3_keeps_the_GSM_levels_in_dB()
     {
         Unit.Use(1258, layout: 3);
         SetupInfo info = Read(new HIDfunctions(), 0);
@@ -198,7 +198,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5_F1_in_the_setup_dialog_opens_the_help_page()
+    public void F1_in_the_setup_dialog_opens_the_help_page()
     {
         Unit.Use(1258, layout: 2);
         SetupInfo info = Read(new HIDfunctions(), 0);
@@ -213,7 +213,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_Default_settings_restore_the_factory_setup()
+    public void Default_settings_restore_the_factory_setup()
     {
         Unit.Use(1267, layout: 1);
         HIDfunctions hid = new HIDfunctions();
@@ -234,7 +234,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Serial_number_MAC_and_product_ID_are_edited_in_block_1()
+    public void Serial_number_MAC_and_product_ID_are_edited_in_block_1()
     {
         Unit.Use(1267, layout: 1);
         SetupInfo info = Read(new HIDfunctions(), 1);
@@ -260,7 +260,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7_Serial_number_MAC_menu_is_ignored_while_the_setup_dialog_is_open()
+    public void Serial_number_MAC_menu_is_ignored_while_the_setup_dialog_is_open()
     {
         Unit.Use(1267, layout: 1);
         using (Form1 form = new Form1())
@@ -298,7 +298,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8_Removal_and_arrival_messages_update_the_status_and_the_setup_dialog()
+    public void Removal_and_arrival_messages_update_the_status_and_the_setup_dialog()
     {
         Unit.Use(1258, layout: 2);
         using (Form1 form = new Form1())
@@ -328,7 +328,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9_Closing_the_window_closes_the_unit_handles()
+    public void Closing_the_window_closes_the_unit_handles()
     {
         Unit.Use(1258);
         Form1 form = new Form1();
@@ -343,7 +343,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_Terminal_keys_go_to_the_unit_and_come_back()
+    public void Terminal_keys_go_to_the_unit_and_come_back()
     {
         Unit.Use(1267);
         HIDfunctions hid = new HIDfunctions();
@@ -357,7 +357,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_Net_info_longer_than_one_report_comes_back_whole()
+    public void Net_info_longer_than_one_report_comes_back_whole()
     {
         string netinfo = "IP 192.0.2.3, mask 255.255.255.0, gateway 192.0.2.1, DNS 192.0.2.2, DHCP off, MAC 00:1E:3B:00:00:01, link up";
         Unit.Use(1267, netinfo: netinfo);
